@@ -7,6 +7,13 @@ namespace BatchLock.Services;
 /// </summary>
 public class CryptoException : Exception
 {
+    public CryptoException(ResultReason reason, string? detail = null, Exception? inner = null)
+        : base(detail ?? reason.ToString(), inner)
+    {
+        Reason = reason;
+        Detail = detail;
+    }
+
     public ResultReason Reason { get; }
     public string? Detail { get; }
 }
