@@ -109,6 +109,18 @@ public class EncryptionInfo
     /// <summary>The IV of the data integrity values and of each package segment (2.3.4.12, 2.3.4.15).</summary>
     internal byte[] KeyDataIv(byte[] blockKey) => Fit(H(KeySalt, blockKey), BlockSize);
 
+    /// <summary>The package in 4096-byte segments, each with the IV of its index (2.3.4.15).</summary>
+    internal byte[] CryptSegments(byte[] key, byte[] data, bool encrypt)
+    {
+        var result = new MemoryStream();
+        for (int offset = 0, index = 0; offset < data.Length; offset += SegmentSize, index++)
+        {
+            byte[] segment = data[offset..Math.Min(offset + SegmentSize, data.Length)];
+            result.Write(Cipher(key, KeyDataIv(BitConverter.GetBytes(index)), segment, encrypt));
+        }
+        return result.ToArray();
+    }
+
     internal XAttribute[] Attributes(byte[] salt) =>
     [
         new("saltSize", SaltSize), new("blockSize", BlockSize), new("keyBits", KeyBits), new("hashSize", HashSize),
@@ -149,14 +161,7 @@ public class Encryptor
     private void Write(DirectoryNode dir, byte[] package)
     {
         var info = _info;
-        var encrypted = new MemoryStream();
-        encrypted.Write(BitConverter.GetBytes((long)package.Length));
-        for (int offset = 0, index = 0; offset < package.Length; offset += EncryptionInfo.SegmentSize, index++)
-        {
-            byte[] segment = package[offset..Math.Min(offset + EncryptionInfo.SegmentSize, package.Length)];
-            encrypted.Write(EncryptionInfo.Cipher(_key, info.KeyDataIv(BitConverter.GetBytes(index)), segment, true));
-        }
-        byte[] data = encrypted.ToArray();
+        byte[] data = [.. BitConverter.GetBytes((long)package.Length), .. info.CryptSegments(_key, package, true)];
 
         // Data integrity (2.3.4.14): an HMAC over the whole EncryptedPackage stream.
         byte[] hmacKey = RandomNumberGenerator.GetBytes(info.HashSize);
@@ -235,19 +240,9 @@ public class Decryptor
     /// <summary>The plain package, after VerifyPassword has returned true.</summary>
     public Stream GetDataStream(POIFSFileSystem fs)
     {
-        var info = _info;
         using var stream = fs.Root.Storage.OpenStream("EncryptedPackage");
         var data = new byte[stream.Length];
         stream.ReadExactly(data);
-
-        var plain = new MemoryStream();
-        for (int offset = 8, index = 0; offset < data.Length; offset += EncryptionInfo.SegmentSize, index++)
-        {
-            byte[] segment = data[offset..Math.Min(offset + EncryptionInfo.SegmentSize, data.Length)];
-            plain.Write(EncryptionInfo.Cipher(_key, info.KeyDataIv(BitConverter.GetBytes(index)), segment, false));
-        }
-        plain.SetLength(BitConverter.ToInt64(data, 0));
-        plain.Position = 0;
-        return plain;
+        return new MemoryStream(_info.CryptSegments(_key, data[8..], false), 0, (int)BitConverter.ToInt64(data, 0));
     }
 }
