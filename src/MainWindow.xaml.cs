@@ -148,11 +148,21 @@ public partial class MainWindow : Wpf.Ui.Controls.FluentWindow
             }
             else if (Directory.Exists(path))
             {
-                foreach (var file in Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories))
+                // Subfolders that cannot be read are passed over; hidden and system folders are
+                // still walked.
+                var walk = new EnumerationOptions
+                {
+                    RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0,
+                };
+                foreach (var file in Directory.EnumerateFiles(path, "*", walk))
                 {
                     // Only files found by walking a folder are filtered; a hidden file dropped
-                    // directly is still added.
-                    if ((File.GetAttributes(file) & FileAttributes.Hidden) != 0) continue;
+                    // directly is still added. A file gone since the walk listed it is passed over.
+                    try
+                    {
+                        if ((File.GetAttributes(file) & FileAttributes.Hidden) != 0) continue;
+                    }
+                    catch (IOException) { continue; }
                     switch (AddFile(file))
                     {
                         case true: added++; break;
