@@ -29,7 +29,7 @@ public static class OfficeCrypto
             // EncryptionMode.Agile = OOXML password encryption; sizes -1 = library default.
             var info = new EncryptionInfo(EncryptionMode.Agile, CipherAlgorithm.aes256,
                 HashAlgorithm.sha512, -1, -1, ChainingMode.cbc);
-            var encryptor = (Encryptor)info.Encryptor;
+            var encryptor = info.Encryptor;
             // Must run before GetDataStream, which needs the password and key in place.
             encryptor.ConfirmPassword(password);   // installs the password + a fresh random salt/key
 
@@ -51,7 +51,7 @@ public static class OfficeCrypto
             using var inFs = File.OpenRead(path);
             var fs = new POIFSFileSystem(inFs);
             var info = new EncryptionInfo(fs);
-            var decryptor = (Decryptor)Decryptor.GetInstance(info);
+            var decryptor = Decryptor.GetInstance(info);
 
             // Checked before any output is written, so a wrong password leaves the temp file
             // empty.
